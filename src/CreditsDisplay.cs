@@ -87,11 +87,16 @@ public class CreditsDisplay : UIGroup
 
 
 	/// <summary>
-	/// Sets the value with no animation; a running animation is not stopped and will keep writing
-	/// the text.
+	/// Sets the value with no animation; a running count is stopped first so it cannot overwrite
+	/// the value set here.
 	/// </summary>
 	public void SetCreditValueDirectly( int newCreditsValue )
 	{
+		if ( m_CR_UpdateCreditsAnimated != null )
+		{
+			StopCoroutine( m_CR_UpdateCreditsAnimated );
+		}
+
 		m_TextNumCredits.text = newCreditsValue.ToString( );
 		m_NumCreditsOnLastUpdate = newCreditsValue;
 	}

@@ -291,12 +291,12 @@ public class EndlessModeManager : MonoBehaviour
 
             bool incrementedStage = false;
             // Once the predefined stages have run out, the last stage repeats. A new stage number
-            // is then raised every time more than that config's NumLevelsToSpawn levels have
-            // loaded, so each repeated stage lasts one level longer than the count.
+            // is then raised every time that config's NumLevelsToSpawn levels have loaded, as for
+            // the predefined stages.
             if ( m_SpawnedAllPreDefinedStages == true )
             {
                 m_LevelsPlayedThisStageAfterFinishedAllPredefinedStages++;
-                if ( m_LevelsPlayedThisStageAfterFinishedAllPredefinedStages > 
+                if ( m_LevelsPlayedThisStageAfterFinishedAllPredefinedStages >= 
                     m_EndlessLevelStages[ m_StageIndexCurrent ].m_EndlessLevelConfigs[ m_LevelConfigIndexCurrent ].m_NumLevelsToSpawn )
                 {
                     m_LevelsPlayedThisStageAfterFinishedAllPredefinedStages = 0;

@@ -42,11 +42,10 @@ public class UICurrencyShopEntry : UIGroup
 		// Do the actual setting
 		m_TextConsumableNumCoinsAwarded.text = "+" + coinsAwarded.ToString ();
 
-		// Both branches enable the percentage text; with zero the term and parameter are left as
-		// they were, so the label keeps whatever the prefab or an earlier call set.
+		// A pack with no bonus hides the percentage text, so no earlier or placeholder bonus shows.
 		if (percentageFree == 0) 
 		{
-			m_TextPercentageFree.enabled = true;
+			m_TextPercentageFree.enabled = false;
 		}
 		else 
 		{

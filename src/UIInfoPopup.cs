@@ -54,6 +54,7 @@ public class UIInfoPopup : UIGroup
 		LevelMenu.OnShowBonusChallengeInfoPopup += HandleEventShowBonusChallengePopup;
 		LevelMenu.OnShowEndlessModeInfoPopup += HandleEventShowEndlessModeInfoPopup;
 		LevelMenu.OnShowFirstPeakAvailableInfoPopup += HandleEventShowPeakAvailablePopup;
+		ZoneInfoPanel.OnTryingToUnlockZoneCantAfford += HandleEventTryingToUnlockZoneCantAfford;
 	}
 
 	void OnDestroy()
@@ -61,6 +62,7 @@ public class UIInfoPopup : UIGroup
 		LevelMenu.OnShowBonusChallengeInfoPopup -= HandleEventShowBonusChallengePopup;
 		LevelMenu.OnShowEndlessModeInfoPopup -= HandleEventShowEndlessModeInfoPopup;
 		LevelMenu.OnShowFirstPeakAvailableInfoPopup -= HandleEventShowPeakAvailablePopup;
+		ZoneInfoPanel.OnTryingToUnlockZoneCantAfford -= HandleEventTryingToUnlockZoneCantAfford;
 	}
 
 	#endregion
@@ -73,6 +75,7 @@ public class UIInfoPopup : UIGroup
 		m_TextInfoHeading.text = ScriptLocalization.MainMenu_InfoPopup_EndlessModeUnlocked;
 		m_TextInfoDetail.text = ScriptLocalization.LevelLauncher_EndlessMountainLevelDescription;
 	    m_ButtonRealSelector = endlessModeInfoPanel.GetLevelSelectButton();
+		m_RectTapHint.anchoredPosition = m_RectTapHintOriginalPos;
 	}		
 
 	private void DisplayPopupForBonusChallengeUnlock(LevelInfoPanel levelInfoPanel)
@@ -81,6 +84,7 @@ public class UIInfoPopup : UIGroup
 		m_TextInfoHeading.text =  ScriptLocalization.MainMenu_InfoPopup_BonusChallengesUnlocked;
 		m_TextInfoDetail.text = ScriptLocalization.MainMenu_InfoPopup_BonusChallengesDescription;
 	    m_ButtonRealSelector = levelInfoPanel.GetLevelSelectButton();
+		m_RectTapHint.anchoredPosition = m_RectTapHintOriginalPos;
 
 	}
 
@@ -90,7 +94,7 @@ public class UIInfoPopup : UIGroup
 		m_TextInfoHeading.text =  ScriptLocalization.MainMenu_InfoPopup_FirstPeakAvailableToUnlock;
 		m_TextInfoDetail.text = ScriptLocalization.MainMenu_InfoPopup_FirstPeakAvailableDescription;
 		m_ButtonRealSelector = zoneInfoPanel.GetZoneUnlockButton ();
-		// Only this variant moves the tap hint; the others leave it where the last call put it.
+		// Only this variant offsets the tap hint; the others put it back at its original place.
 		m_RectTapHint.anchoredPosition = m_RectTapHintOriginalPos + m_TapHintOffsetForPeak;
 
 	}
@@ -103,6 +107,7 @@ public class UIInfoPopup : UIGroup
 		m_TextInfoHeading.text =  ScriptLocalization.MainMenu_NotEnoughFunds;
 		m_TextInfoDetail.text = ScriptLocalization.MainMenu_InfoPopup_NotEnoughFundsToUnlockPeak;
 		m_ButtonRealSelector = m_ButtonEarnCoinsFaster;
+		m_RectTapHint.anchoredPosition = m_RectTapHintOriginalPos;
 	}
 
 	/// <summary>

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// The out-of-bounds volume that trails behind the endless climb.
+/// </summary>
+public class OutOfBoundsCheck : MonoBehaviour
+{
+}
