@@ -133,6 +133,7 @@ public static class Scenes
 		Transform menu = failMenu.transform;
 		UIGroup resurrect = Group("Resurrect", menu, false);
 		UIGroup countdown = Group("RecoveryCountdown", resurrect.transform, false);
+		countdown.transform.localScale = new Vector3(1.5f, 1.5f, 1f);
 		UIGroup recoveryButton = Group<UIGroup>("RecoveryButton", resurrect.transform, false, "m_FadeTimeScaleTransition", 1f);
 		Button("ResurrectButton", recoveryButton.transform, failMenu.Resurrect);
 		Button("SkipButton", resurrect.transform, failMenu.Button_SkipCountdown);
@@ -187,6 +188,8 @@ public static class Scenes
 		zoneManager.m_MaterialPeakUnavailable = new Material("PeakUnavailable");
 		GameObject endlessZone = Obj("EndlessMountain", mapContent, 400f, 80f);
 		Add<MapZoneEndless>(endlessZone, "m_Renderer", endlessZone.AddComponent<Renderer>());
+		GameObject highlightRing = Obj("HighlightRing", endlessZone.transform);
+		highlightRing.AddComponent<Renderer>();
 
 		CreditsDisplay credits = Group<CreditsDisplay>("CreditsDisplay", canvas, true);
 		Host.Set(credits,
@@ -223,7 +226,7 @@ public static class Scenes
 			"m_TextButton", Text("ButtonText", panel, "Climb"),
 			"m_TextHeightClimbed", Text("HeightClimbedText", heightClimbed.transform),
 			"m_UIGroupLevelCompleted", Group("LevelCompleted", panel, false),
-			"m_UIGroupLevelHighlight", Group("LevelHighlight", panel, true),
+			"m_UIGroupLevelHighlight", Group<UIGroup>("LevelHighlight", panel, true, "m_LinkedMeshesRootOPTIONAL", highlightRing),
 			"m_UIGroupHeightClimbed", heightClimbed,
 			"m_UIGroupLevelSelector", Group("LevelSelector", panel, false));
 
@@ -249,7 +252,7 @@ public static class Scenes
 		// The info popup, its tap hint and its earn-coins button
 		UIInfoPopup popup = Group<UIInfoPopup>("InfoPopup", canvas, false);
 		Transform popupPanel = popup.transform;
-		UIGroup tapHint = Group("TapHint", popupPanel, true);
+		UIGroup tapHint = Group<UIGroup>("TapHint", popupPanel, true, "m_BlocksRayCastsWhenActive", false);
 		tapHint.transform.localPosition = new Vector3(0f, -60f);
 		UIGroup earnCoins = Group("EarnCoinsFaster", popupPanel, false);
 		Host.Set(popup,

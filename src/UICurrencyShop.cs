@@ -13,6 +13,13 @@ public class UICurrencyShop : UIGroup
 
 	private ZoneInfoPanel m_ZoneTryingToUnlock;
 
+	protected override void Awake()
+	{
+		base.Awake();
+
+		Util.WarnIfObjectNull(() => m_ShopEntries);
+	}
+
 	protected override void Start()
 	{
 		base.Start();

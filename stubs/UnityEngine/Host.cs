@@ -70,7 +70,7 @@ namespace UnityEngine
 		/// The deserialiser: sets fields by name (pairs of name and value), as Unity does from a scene
 		/// file before the object wakes.
 		/// </summary>
-		public static T Set<T>(T component, params object[] namesAndValues) where T : Object
+		public static T Set<T>(T component, params object[] namesAndValues) where T : Component
 		{
 			for (int i = 0; i < namesAndValues.Length; i += 2)
 			{
@@ -328,7 +328,7 @@ namespace UnityEngine
 				t.gameObject.m_Destroyed = true;
 				t.gameObject.m_Components.ForEach(c => c.m_Destroyed = true);
 				s_Objects.Remove(t.gameObject);
-				StopCoroutines(c => c.m_Owner.gameObject == t.gameObject);
+				StopCoroutines(c => ReferenceEquals(c.m_Owner.gameObject, t.gameObject));
 			}
 		}
 
