@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Linq;
 using AppStore;
 using UnityEngine;
@@ -47,11 +48,17 @@ public class P_PurchaseManager : MonoBehaviour
 	void Start()
 	{
 		m_Store = new BillingStore();
-		m_Store.Initialise(m_CoinPacks.Select(p => p.m_ProductID), HandleStoreReady);
+		m_Store.Initialise(m_CoinPacks.Select(p => p.m_ProductID));
+		StartCoroutine(CR_WaitForStoreReady());
 	}
 
-	private void HandleStoreReady()
+	private IEnumerator CR_WaitForStoreReady()
 	{
+		while (!m_Store.m_Ready)
+		{
+			yield return null;
+		}
+
 		m_Initialised = true;
 		Debug.Log("Store initialised");
 	}

@@ -35,6 +35,11 @@ public class ZoneInfoPanel : UIGroup
 
 	public void DelegateZoneClicked()
 	{
+		if (P_GameManager.instance.m_GameData.m_UnlockedZones.Contains(m_MapZone.m_ZoneIndex))
+		{
+			return;
+		}
+
 		if (P_EconomyManager.instance.SpendCredits(m_ZoneUnlockCost))
 		{
 			m_MapZone.SetZoneVisuals(ZoneStatus.Playable);

@@ -1,8 +1,10 @@
 // Stand-in for the app store's billing service (not rebuilt here). It knows the prices its console
-// lists and is ready once initialised, but it takes no payment: every purchase answers unpaid. Only
-// a test's own call to AcceptPaymentsForTesting makes it answer paid.
+// lists and is ready half a second (real time) after it is initialised, as a store takes a moment
+// to connect, but it takes no payment: every purchase answers unpaid. Only a test's own call to
+// AcceptPaymentsForTesting makes it answer paid.
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace AppStore
 {
@@ -13,17 +15,22 @@ namespace AppStore
 
 		private static bool s_AcceptPayments;
 
-		public bool m_Ready { get; private set; }
+		private const float m_SecondsToConnect = 0.5f;
+		private float m_TimeReady = float.MaxValue;
+
+		public bool m_Ready
+		{
+			get { return Time.realtimeSinceStartup >= m_TimeReady; }
+		}
 
 		public static void AcceptPaymentsForTesting(bool accept)
 		{
 			s_AcceptPayments = accept;
 		}
 
-		public void Initialise(IEnumerable<string> productIDs, Action onReady)
+		public void Initialise(IEnumerable<string> productIDs)
 		{
-			m_Ready = true;
-			onReady();
+			m_TimeReady = Time.realtimeSinceStartup + m_SecondsToConnect;
 		}
 
 		public string GetLocalisedPrice(string productID)
