@@ -30,7 +30,6 @@ public class PlayerController : MonoBehaviour
 	private LevelEnd m_LevelEnd;
 	private float m_HeightClimbStartedFrom;
 	private bool m_GrappledSinceLevelStart;
-	private bool m_Resurrecting;
 
 	void Awake()
 	{
@@ -42,13 +41,11 @@ public class PlayerController : MonoBehaviour
 	void Start()
 	{
 		LevelManager.OnPlayerStartingLevel += HandleEventPlayerStartingLevel;
-		LevelManager.OnResurrectSequenceStarting += HandleEventResurrectSequenceStarting;
 	}
 
 	void OnDestroy()
 	{
 		LevelManager.OnPlayerStartingLevel -= HandleEventPlayerStartingLevel;
-		LevelManager.OnResurrectSequenceStarting -= HandleEventResurrectSequenceStarting;
 	}
 
 	void Update()
@@ -92,21 +89,15 @@ public class PlayerController : MonoBehaviour
 		SendEventPlayerKilled(causeOfDeath, m_Grapple.m_MaxDistanceClimbedSoFar);
 	}
 
-	private void HandleEventResurrectSequenceStarting()
-	{
-		m_Resurrecting = true;
-	}
-
 	private void HandleEventPlayerStartingLevel()
 	{
 		// A restart puts the player back at the spawn point; a resurrection carries on from where
 		// the player is. Either way the climb is measured again from here.
-		if (!m_Resurrecting && LevelManager.instance.m_PlayerSpawnPosition != null)
+		if (!LevelManager.instance.m_RecoveryUsedLastTimePlayerReset && LevelManager.instance.m_PlayerSpawnPosition != null)
 		{
 			m_RigidBody.position = LevelManager.instance.m_PlayerSpawnPosition.position;
 		}
 
-		m_Resurrecting = false;
 		m_GrappledSinceLevelStart = false;
 		m_HeightClimbStartedFrom = m_RigidBody.position.y;
 		m_Grapple.m_MaxDistanceClimbedSoFar = 0.0f;

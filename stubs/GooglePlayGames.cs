@@ -12,17 +12,13 @@ namespace GooglePlayGames
 {
 	public class PlayGamesPlatform : ISocialPlatform
 	{
-		public static PlayGamesPlatform Instance { get; private set; }
-
 		private readonly LocalPlayer m_LocalUser = new LocalPlayer();
 		private readonly Dictionary<string, List<Score>> m_Leaderboards = new Dictionary<string, List<Score>>();
 
-		public static PlayGamesPlatform Activate()
+		public static void Activate()
 		{
 			// A new start of the player (Social.Active cleared) gets a new platform, signed out.
-			Instance = Social.Active as PlayGamesPlatform ?? new PlayGamesPlatform();
-			Social.Active = Instance;
-			return Instance;
+			Social.Active = Social.Active as PlayGamesPlatform ?? new PlayGamesPlatform();
 		}
 
 		public ILocalUser localUser

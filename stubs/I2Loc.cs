@@ -12,7 +12,7 @@ namespace I2.Loc
 {
 	public static class LocalizationManager
 	{
-		public static string TermsFile = Path.Combine(AppContext.BaseDirectory, "Localization.tsv");
+		private static readonly string TermsFile = Path.Combine(AppContext.BaseDirectory, "Localization.tsv");
 
 		private static Dictionary<string, string> s_Translations;
 

@@ -33,11 +33,6 @@ namespace UnityEngine
 			return new Vector2(a.x - b.x, a.y - b.y);
 		}
 
-		public static Vector2 operator *(Vector2 a, float d)
-		{
-			return new Vector2(a.x * d, a.y * d);
-		}
-
 		public static bool operator ==(Vector2 a, Vector2 b)
 		{
 			return a.x == b.x && a.y == b.y;
@@ -177,10 +172,8 @@ namespace UnityEngine
 	public enum LogType
 	{
 		Error,
-		Assert,
 		Warning,
-		Log,
-		Exception
+		Log
 	}
 
 	public static class Debug
@@ -386,8 +379,6 @@ namespace UnityEngine
 
 		public bool isPlaying { get; private set; }
 
-		public int particleCount { get; private set; }
-
 		public MainModule main
 		{
 			get { return new MainModule(this); }
@@ -398,11 +389,9 @@ namespace UnityEngine
 			get { return new EmissionModule(this); }
 		}
 
-		/// <summary>Plays for main.duration at emission.rateOverTime; particleCount counts what it emits.</summary>
 		public void Play()
 		{
 			isPlaying = true;
-			particleCount += (int)(m_Duration * m_RateOverTime);
 		}
 
 		public void Stop()
@@ -410,9 +399,9 @@ namespace UnityEngine
 			isPlaying = false;
 		}
 
+		/// <summary>No particles are simulated, so there are none to clear.</summary>
 		public void Clear()
 		{
-			particleCount = 0;
 		}
 
 		public struct MainModule
@@ -480,9 +469,9 @@ namespace UnityEngine.SceneManagement
 	/// <summary>Loads run at the start of the next frame: a single load replaces every loaded scene but what is kept across loads.</summary>
 	public static class SceneManager
 	{
-		public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
+		public static void LoadScene(string sceneName)
 		{
-			Host.QueueSceneOperation(sceneName, mode, false);
+			Host.QueueSceneOperation(sceneName, LoadSceneMode.Single, false);
 		}
 
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)

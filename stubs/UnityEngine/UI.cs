@@ -101,7 +101,6 @@ namespace UnityEngine.UI
 	public class ScrollRect : Behaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
 	{
 		public RectTransform content;
-		public float scrollSensitivity = 1f;
 
 		private bool m_Dragging;
 
@@ -125,7 +124,7 @@ namespace UnityEngine.UI
 
 		public void OnScroll(PointerEventData eventData)
 		{
-			content.anchoredPosition += eventData.scrollDelta * scrollSensitivity;
+			content.anchoredPosition += eventData.scrollDelta;
 		}
 	}
 }
