@@ -46,6 +46,7 @@ public static class Scenes
 	private static void BuildPersistentManagers()
 	{
 		GameObject managers = Obj("P_Managers", null);
+		// The economy wakes first: new game data takes the number of pickups a level holds from it.
 		managers.AddComponent<P_EconomyManager>();
 		Add<P_GameManager>(managers, "m_LevelNames", new[] { Level }, "m_MenuSceneName", Menu);
 		managers.AddComponent<P_AdManager>();
