@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -18,6 +20,8 @@ public static class Program
 	{
 		UnityEngine.Random.InitState(7);
 		string saveFolder = Path.Combine(Path.GetTempPath(), "climb-example-" + Guid.NewGuid().ToString("N"));
+		// An earlier session of the player left 380 coins and no peak unlocked.
+		Scenes.WriteSave(saveFolder, 380);
 		Scenes.StartGame(Scenes.Menu, saveFolder);
 
 		TheMap();
@@ -76,32 +80,31 @@ public static class Program
 
 	private static void UnlockingAPeak()
 	{
-		Heading("Coins, and unlocking a peak");
+		Heading("Coins, and unlocking the peaks");
 		Text counter = Find<Text>("NumCredits");
-		Show("Coins at the start: " + counter.text + ". The game awards 80 with a coin rain:");
-		P_EconomyManager.instance.AwardCredits(80, true);
-		Host.RunFrames(2);
-		ParticleSystem rain = Find<ParticleSystem>("RainingCoins");
-		Show("the rain plays for " + rain.main.duration.ToString("F2") + " s at " + rain.emission.rateOverTime + " coins a second; the counter shows " + counter.text);
-		Host.RunSeconds(2.6f);
-		Show("'" + Find<Text>("CreditsBeingProcessed").text + "' shows; the counter counts up: " + counter.text);
-		Host.RunSeconds(2f);
-		Show("the counter shows " + counter.text);
-
-		LevelMenu levelMenu = UnityEngine.Object.FindObjectOfType<LevelMenu>();
 		UIInfoPopup popup = UnityEngine.Object.FindObjectOfType<UIInfoPopup>();
 		ZoneInfoPanel peak = Find<ZoneInfoPanel>("ZoneInfoPanel1");
-		levelMenu.SendEventShowFirstPeakAvailableInfoPopup(peak);
 		Host.RunSeconds(1f);
+		Show("The save holds " + counter.text + " coins and no peak, enough for the first peak's " + peak.GetZoneUnlockCost() + ", so the map shows:");
 		Show("Popup: '" + Find<Text>("Heading").text + "' / '" + Find<Text>("Detail").text + "', tap hint at " + popup.GetComponentsInChildren<RectTransform>().First(t => t.name == "TapHint").anchoredPosition + ", " + Shown(popup));
-		Show("Tap it: it clicks the peak's unlock button, which costs " + peak.GetZoneUnlockCost() + " coins, more than " + P_GameManager.instance.m_GameData.m_NumCredits + ":");
+		Show("Tap it: it clicks the peak's unlock button:");
 		Find<Button>("SelectorButton").onClick.Invoke();
+		ParticleSystem celebration = Find<ParticleSystem>("UnlockCelebration(Clone)");
+		Show("Peak 1: material " + MapZoneManager.instance.m_MapZones[0].GetComponent<Renderer>().material.name + ", the celebration " + (celebration.isPlaying ? "plays" : "stands") + " at " + celebration.transform.position + ", coins " + P_GameManager.instance.m_GameData.m_NumCredits);
+		Host.RunSeconds(2.5f);
+		Show("'" + Find<Text>("CreditsBeingProcessed").text + "' shows; the counter counts down to " + counter.text);
+		Host.RunSeconds(3f);
+		Show("after " + MapZoneManager.instance.m_ParticleDurationForUnlockZoneEffect + " s the celebration is " + (celebration == null ? "gone" : "still there"));
+
+		ZoneInfoPanel dearerPeak = Find<ZoneInfoPanel>("ZoneInfoPanel2");
+		Show("Tap peak 2's unlock button: it costs " + dearerPeak.GetZoneUnlockCost() + " coins, more than " + P_GameManager.instance.m_GameData.m_NumCredits + ":");
+		dearerPeak.GetZoneUnlockButton().onClick.Invoke();
 		Host.RunSeconds(0.2f);
 		Show("the counter flashes (alpha " + counter.alpha.ToString("F2") + ")");
 		Host.RunSeconds(1f);
-		Show("Popup: '" + popup.GetComponentsInChildren<Text>().First(t => t.name == "Heading").text + "', tap hint back at " + popup.GetComponentsInChildren<RectTransform>().First(t => t.name == "TapHint").anchoredPosition + ", " + Shown(Find<UIGroup>("EarnCoinsFaster")));
+		Show("Popup: '" + popup.GetComponentsInChildren<Text>().First(t => t.name == "Heading").text + "', tap hint back at " + popup.GetComponentsInChildren<RectTransform>().First(t => t.name == "TapHint").anchoredPosition + ", " + Shown(Find<UIGroup>("EarnCoinsFaster")) + ", " + Shown(dearerPeak));
 
-		Show("Tap it again: its earn-coins button opens the shop:");
+		Show("Tap it: its earn-coins button opens the shop:");
 		Find<Button>("SelectorButton").onClick.Invoke();
 		foreach (UICurrencyShopEntry entry in UnityEngine.Object.FindObjectsOfType<UICurrencyShopEntry>())
 		{
@@ -120,8 +123,8 @@ public static class Program
 		Show("Press the advert button:");
 		adButton.GetComponent<Button>().onClick.Invoke();
 		WatchFakeAdvert();
-		Host.RunSeconds(4f);
-		Show("Peak 1: material " + MapZoneManager.instance.m_MapZones[0].GetComponent<Renderer>().material.name + ", coins " + P_GameManager.instance.m_GameData.m_NumCredits + ", the counter shows " + counter.text + ", " + Shown(dialogue));
+		Host.RunSeconds(6f);
+		Show("Peak 2: material " + MapZoneManager.instance.m_MapZones[1].GetComponent<Renderer>().material.name + ", coins " + P_GameManager.instance.m_GameData.m_NumCredits + ", the counter shows " + counter.text + ", " + Shown(dialogue));
 	}
 
 	/// <summary>Runs frames while the fake advert plays, printing its countdown.</summary>
@@ -141,7 +144,8 @@ public static class Program
 	private static void PlayingALevel()
 	{
 		Heading("Playing a level");
-		Find<Button>("LevelSelectButton").onClick.Invoke();
+		Show("Tap the level's button:");
+		Find<LevelInfoPanel>("LevelInfoPanel").GetLevelSelectButton().onClick.Invoke();
 		Host.RunFrames(3);
 		LevelManager level = LevelManager.instance;
 		PlayerController player = UnityEngine.Object.FindObjectOfType<PlayerController>();
@@ -194,21 +198,32 @@ public static class Program
 		Host.RunFrame();
 		Find<Button>("RestartButton").onClick.Invoke();
 		Host.RunFrames(2);
-		Show("state " + level.m_GameState + ", the climber back at " + player.m_RigidBody.position.y + " m, timer " + level.GetTimeBeenPlayingLevel().ToString("F2") + ", deaths " + level.m_NumDeathsThisLevel + ", pickups counted " + PickupManager.instance.m_NumLevelPickupsCollectedEver);
+		Show("state " + level.m_GameState + ", the climber back at " + player.m_RigidBody.position.y + " m, timer " + level.GetTimeBeenPlayingLevel().ToString("F2") + ", deaths " + level.m_NumDeathsThisLevel + "; the saved pickups stay collected: " + PickupManager.instance.m_NumLevelPickupsCollectedEver + " counted, Pickup1 " + Find<Pickup>("Pickup1").m_PickupState);
 
 		Show("Climb to the top and grapple onto the end marker:");
 		player.GrappleConnected(new Vector2(0f, 5f), Find<Transform>("Pickup1").gameObject);
 		Climb(player, 95f, 3f);
+		LevelEnd.LevelEndAction atTheTop = () => Show("at the top: state " + level.m_GameState + ", at " + player.m_RigidBody.position.y + " m, timer held at " + level.GetTimeBeenPlayingLevel().ToString("F1") + " s");
+		LevelEnd.OnReachingEndMarker += atTheTop;
 		player.GrappleConnected(new Vector2(0f, 100f), Find<LevelEnd>("LevelEnd").gameObject);
 		Host.RunFrame();
 		Show("state " + level.m_GameState);
-		Host.RunSeconds(1.1f);
-		Show("state " + level.m_GameState + ", at " + player.m_RigidBody.position.y + " m, timer held at " + level.GetTimeBeenPlayingLevel().ToString("F1") + " s");
+		Host.RunUntil(() => Util.GetCurrentSceneNameKey() == Scenes.Menu);
+		LevelEnd.OnReachingEndMarker -= atTheTop;
+		GameData saved = JsonSerializer.Deserialize<GameData>(File.ReadAllText(Path.Combine(Application.persistentDataPath, "GameData.json")), new JsonSerializerOptions { IncludeFields = true });
+		Show("The game saved and loaded " + Util.GetCurrentSceneNameKey() + "; the save holds pickups " + string.Join(", ", saved.m_LevelDataDict[Scenes.Level].m_PickupsCollected) + ", the endless mountain unlocked: " + saved.m_EndlessMountainUnlocked);
+	}
 
-		Show("Back to the menu with the fail menu's button:");
-		Find<Button>("MenuButton").onClick.Invoke();
-		Host.RunFrames(3);
-		Show(Util.GetCurrentSceneNameKey() + " loaded, time scale " + Time.timeScale);
+	/// <summary>Runs frames while the endless panel's height changes, printing what it shows.</summary>
+	private static void ShowCompletedAnim()
+	{
+		Text best = Find<Text>("HeightClimbedText");
+		List<string> shown = new List<string> { best.text };
+		while (Host.RunUntil(() => best.text != shown.Last(), 2f))
+		{
+			shown.Add(best.text);
+		}
+		Show(string.Join(", ", shown.Take(4)) + ", ... " + shown.Last() + "; " + Shown(Find<UIGroup>("LevelCompleted")));
 	}
 
 	/// <summary>Moves the climber up to the height over the seconds, as the physics would.</summary>
@@ -226,16 +241,11 @@ public static class Program
 	private static void TheEndlessMountain()
 	{
 		Heading("The endless mountain");
-		Show("The endless mountain is unlocked, with a best height of 42.4 m from an earlier climb:");
-		P_GameManager.instance.m_GameData.m_EndlessMountainUnlocked = true;
-		P_GameManager.instance.m_GameData.m_EndlessModeMaxHeightClimbed = 42.4f;
 		EndlessModeInfoPanel endlessPanel = UnityEngine.Object.FindObjectOfType<EndlessModeInfoPanel>();
-		endlessPanel.UpdateState(true);
-		Host.RunSeconds(0.5f);
-		Show(Shown(endlessPanel) + ", best height " + Find<Text>("HeightClimbedText").text + ", material " + UnityEngine.Object.FindObjectOfType<MapZoneEndless>().GetComponent<Renderer>().material.name);
-		UnityEngine.Object.FindObjectOfType<LevelMenu>().SendEventShowEndlessModeInfoPopup(endlessPanel);
+		Host.RunFrame();
+		Show("The top of the last level unlocked the endless mountain, and the map reveals it: " + Shown(endlessPanel) + ", its particles " + (Find<ParticleSystem>("UnlockParticles").isPlaying ? "play" : "are still") + ", material " + UnityEngine.Object.FindObjectOfType<MapZoneEndless>().GetComponent<Renderer>().material.name);
 		Host.RunSeconds(1f);
-		Show("Popup: '" + Find<Text>("Heading").text + "'. Tap it: it clicks the panel's button, and the launcher opens:");
+		Show(Shown(endlessPanel) + "; popup: '" + Find<Text>("Heading").text + "' / '" + Find<Text>("Detail").text + "'. Tap it: it clicks the panel's button, and the launcher opens:");
 		Find<Button>("SelectorButton").onClick.Invoke();
 		Show(Shown(Find<UIGroup>("LevelLauncher")) + ". Press climb:");
 		Find<Button>("ClimbButton").onClick.Invoke();
@@ -258,7 +268,23 @@ public static class Program
 		player.Kill(CauseOfDeath.OutOfLevelBounds);
 		Show("the fail menu shows '" + Find<Text>("HeightClimbedText").text + "', best '" + Find<Text>("HeightClimbedBestText").text + "'; " + Shown(Find<UIGroup>("Resurrect")) + ", " + Shown(UnityEngine.Object.FindObjectOfType<FakeAdvert>()));
 		Host.RunFrames(4);
-		Show(Util.GetCurrentSceneNameKey() + " loaded; best height " + Find<Text>("HeightClimbedText").text + ", endless attempts " + P_GameManager.instance.m_GameData.m_NumTimesAttemptedEndlessMountain);
+		Show(Util.GetCurrentSceneNameKey() + " loaded; endless attempts " + P_GameManager.instance.m_GameData.m_NumTimesAttemptedEndlessMountain + ". The panel shows the first best, then pops it in again and counts it up:");
+		ShowCompletedAnim();
+
+		Show("Climb again from the panel's button, past that best:");
+		UnityEngine.Object.FindObjectOfType<EndlessModeInfoPanel>().GetLevelSelectButton().onClick.Invoke();
+		Find<Button>("ClimbButton").onClick.Invoke();
+		Host.RunSeconds(1f);
+		player = UnityEngine.Object.FindObjectOfType<PlayerController>();
+		player.GrappleConnected(new Vector2(0f, 3f), Find<Transform>("Rock").gameObject);
+		Climb(player, 250f, 10f);
+		player.Kill(CauseOfDeath.OutOfLevelBounds);
+		Host.RunFrame();
+		Show("The climber falls at " + Find<Text>("HeightClimbedText").text + ": " + Shown(Find<UIGroup>("Resurrect")) + ". Skip it:");
+		Find<Button>("SkipButton").onClick.Invoke();
+		Host.RunFrames(2);
+		Show(Util.GetCurrentSceneNameKey() + " loaded; the panel counts up from the old best:");
+		ShowCompletedAnim();
 		Show("Press the leaderboard button:");
 		Find<Button>("LeaderboardButton").onClick.Invoke();
 	}

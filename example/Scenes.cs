@@ -1,3 +1,5 @@
+using System.IO;
+using System.Text.Json;
 using AppStore;
 using I2.Loc;
 using UnityEngine;
@@ -40,6 +42,15 @@ public static class Scenes
 
 		SceneManager.LoadScene(firstScene);
 		Host.RunFrame();
+	}
+
+	/// <summary>Writes the save that an earlier session of the player left: the coins held and the level list's data.</summary>
+	public static void WriteSave(string saveFolder, int numCredits)
+	{
+		GameData gameData = new GameData { m_NumCredits = numCredits };
+		gameData.m_LevelDataDict[Level] = new LevelData { m_LevelName = Level, m_PickupsCollected = new bool[3] };
+		Directory.CreateDirectory(saveFolder);
+		File.WriteAllText(Path.Combine(saveFolder, "GameData.json"), JsonSerializer.Serialize(gameData, new JsonSerializerOptions { IncludeFields = true }));
 	}
 
 	/// <summary>The managers kept across scene loads; every scene holds them, and a second copy destroys itself.</summary>
@@ -168,6 +179,7 @@ public static class Scenes
 	{
 		BuildPersistentManagers();
 		Obj("LeaderboardManager", null).AddComponent<LeaderboardManager>();
+		LevelMenu levelMenu = Obj("LevelMenu", null).AddComponent<LevelMenu>();
 		Transform canvas = Obj("Canvas", null).transform;
 
 		// The map: a scroll view whose content holds the peaks
@@ -187,6 +199,7 @@ public static class Scenes
 		zoneManager.m_MapZones = zones;
 		zoneManager.m_MaterialPeakAvailable = new Material("PeakAvailable");
 		zoneManager.m_MaterialPeakUnavailable = new Material("PeakUnavailable");
+		zoneManager.m_PrefabParticleSystemUnlockCelebration = Host.BuildPrefab(() => Obj("UnlockCelebration", null)).AddComponent<ParticleSystem>();
 		GameObject endlessZone = Obj("EndlessMountain", mapContent, 400f, 80f);
 		Add<MapZoneEndless>(endlessZone, "m_Renderer", endlessZone.AddComponent<Renderer>());
 		GameObject highlightRing = Obj("HighlightRing", endlessZone.transform);
@@ -211,7 +224,7 @@ public static class Scenes
 		Group<UIFoldOut>("ZoneInfoFoldOut", canvas, false, "m_FoldOutType", FoldOutType.ZoneInfo, "m_OriginUIGroup", zonePanels[0]);
 
 		LevelInfoPanel levelPanel = Group<LevelInfoPanel>("LevelInfoPanel", canvas, true);
-		Host.Set(levelPanel, "m_ButtonLevelSelect", Button("LevelSelectButton", levelPanel.transform, () => P_GameManager.instance.LoadNewScene(Level, false)));
+		Host.Set(levelPanel, "m_ButtonLevelSelect", Button("LevelSelectButton", levelPanel.transform, () => levelMenu.Button_LoadLevel(Level)));
 
 		// The endless mountain's panel, and the launcher its button opens
 		UIGroup launcher = Group("LevelLauncher", canvas, false);
@@ -279,7 +292,7 @@ public static class Scenes
 
 		BuildFakeAdvert(canvas);
 
-		LevelMenu levelMenu = Add<LevelMenu>(Obj("LevelMenu", null), "m_EndlessModeInfoPanel", endlessPanel, "m_UIGroupLevelLauncher", launcher, "m_CreditsDisplay", credits);
+		Host.Set(levelMenu, "m_EndlessModeInfoPanel", endlessPanel, "m_UIGroupLevelLauncher", launcher, "m_CreditsDisplay", credits, "m_ZoneInfoPanelFirstPeak", zonePanels[0]);
 		Button("LeaderboardButton", canvas, levelMenu.Button_ShowLeaderboard);
 	}
 

@@ -87,15 +87,12 @@ public class CreditsDisplay : UIGroup
 
 
 	/// <summary>
-	/// Sets the value with no animation; a running count is stopped first so it cannot overwrite
-	/// the value set here.
+	/// Sets the value with no animation; a running count, with its coin rain and sounds, is stopped
+	/// first so it cannot overwrite the value set here.
 	/// </summary>
 	public void SetCreditValueDirectly( int newCreditsValue )
 	{
-		if ( m_CR_UpdateCreditsAnimated != null )
-		{
-			StopCoroutine( m_CR_UpdateCreditsAnimated );
-		}
+		StopCreditsAnimation( );
 
 		m_TextNumCredits.text = newCreditsValue.ToString( );
 		m_NumCreditsOnLastUpdate = newCreditsValue;
@@ -129,6 +126,15 @@ public class CreditsDisplay : UIGroup
 			return;
 		}
 
+		StopCreditsAnimation( );
+
+		m_CR_UpdateCreditsAnimated = StartCoroutine( CR_UpdateCreditsAnimated( newCreditsValue, showCreditsProcessedText, showParticleAnimRainingCoins ) );
+
+	}
+
+
+	private void StopCreditsAnimation( )
+	{
 		//We are mid animating the credits anim, so stop it
 		if ( m_CR_UpdateCreditsAnimated != null )
 		{
@@ -151,9 +157,6 @@ public class CreditsDisplay : UIGroup
 
 			m_TextCreditsBeingProcessed.enabled = false;
 		}
-
-		m_CR_UpdateCreditsAnimated = StartCoroutine( CR_UpdateCreditsAnimated( newCreditsValue, showCreditsProcessedText, showParticleAnimRainingCoins ) );
-
 	}
 
 

@@ -1,3 +1,4 @@
+using System.Collections;
 using UnityEngine;
 
 /// <summary>
@@ -20,12 +21,14 @@ public class LevelMenu : MonoBehaviour
 	[SerializeField] private EndlessModeInfoPanel m_EndlessModeInfoPanel;
 	[SerializeField] private UIGroup m_UIGroupLevelLauncher;
 	[SerializeField] private CreditsDisplay m_CreditsDisplay;
+	[SerializeField] private ZoneInfoPanel m_ZoneInfoPanelFirstPeak;
 
 	void Awake()
 	{
 		Util.WarnIfObjectNull(() => m_EndlessModeInfoPanel);
 		Util.WarnIfObjectNull(() => m_UIGroupLevelLauncher);
 		Util.WarnIfObjectNull(() => m_CreditsDisplay);
+		Util.WarnIfObjectNull(() => m_ZoneInfoPanelFirstPeak);
 	}
 
 	void Start()
@@ -34,7 +37,39 @@ public class LevelMenu : MonoBehaviour
 		EndlessModeInfoPanel.OnDisplayLevelLauncher += HandleEventDisplayLevelLauncher;
 
 		m_CreditsDisplay.Initialise(P_GameManager.instance.m_GameData.m_NumCredits);
-		m_EndlessModeInfoPanel.UpdateState(false);
+		// A mountain just unlocked fades in, as part of its reveal.
+		m_EndlessModeInfoPanel.UpdateState(P_GameManager.instance.m_LevelDataThatJustUnlockedEndlessMountain != null);
+
+		StartCoroutine(CR_ShowMapEventsAfterStart());
+	}
+
+	private IEnumerator CR_ShowMapEventsAfterStart()
+	{
+		// One frame later, so that every object on the map has run Start and the popup has subscribed.
+		yield return new WaitForEndOfFrame();
+
+		P_GameManager gameManager = P_GameManager.instance;
+		GameData gameData = gameManager.m_GameData;
+		if (gameData.m_UnlockedZones.Count == 0 && gameData.m_NumCredits >= m_ZoneInfoPanelFirstPeak.GetZoneUnlockCost())
+		{
+			SendEventShowFirstPeakAvailableInfoPopup(m_ZoneInfoPanelFirstPeak);
+		}
+
+		if (gameManager.m_LevelDataThatJustUnlockedEndlessMountain != null)
+		{
+			m_EndlessModeInfoPanel.Handler_PlayRevealAnimation(gameManager.m_LevelDataThatJustUnlockedEndlessMountain);
+			SendEventShowEndlessModeInfoPopup(m_EndlessModeInfoPanel);
+			gameManager.m_LevelDataThatJustUnlockedEndlessMountain = null;
+		}
+
+		// A best of 0 is the panel's rule for never climbed, so a first best completes the mountain.
+		if (gameManager.m_JustEndedEndlessRun && gameData.m_EndlessModeMaxHeightClimbed > 0)
+		{
+			float previousHeight = gameManager.m_EndlessPreviousMaxHeightClimbed;
+			bool beatPreviousScore = gameManager.m_EndlessRunBeatPreviousMaxHeight;
+			m_EndlessModeInfoPanel.PlayCompletedAnim(previousHeight == 0 && beatPreviousScore, beatPreviousScore, previousHeight);
+		}
+		gameManager.m_JustEndedEndlessRun = false;
 	}
 
 	void OnDestroy()
@@ -46,6 +81,11 @@ public class LevelMenu : MonoBehaviour
 	public void Button_ShowLeaderboard()
 	{
 		SendEventShowLeaderboard();
+	}
+
+	public void Button_LoadLevel(string levelName)
+	{
+		HandleEventLoadLevelRequest(levelName);
 	}
 
 	private void HandleEventLoadLevelRequest(string levelName)

@@ -34,6 +34,17 @@ public class P_GameManager : MonoBehaviour
 
 	public bool m_IsFirstSceneWeLoaded { get; private set; }
 
+	// Kept in memory only, until the map has shown them: the level whose top just unlocked the
+	// endless mountain, and the results of the endless run that just ended.
+	[HideInInspector]
+	public LevelData m_LevelDataThatJustUnlockedEndlessMountain;
+	[HideInInspector]
+	public bool m_JustEndedEndlessRun;
+	[HideInInspector]
+	public float m_EndlessPreviousMaxHeightClimbed;
+	[HideInInspector]
+	public bool m_EndlessRunBeatPreviousMaxHeight;
+
 	[SerializeField] private string[] m_LevelNames;
 	[SerializeField] private string m_MenuSceneName = "MainMenu";
 	[SerializeField] private string m_SaveFileName = "GameData.json";
@@ -64,6 +75,7 @@ public class P_GameManager : MonoBehaviour
 	{
 		FailMenu.OnLevelExitFromFailMenu += HandleEventLevelExitFromFailMenu;
 		FailMenu.OnContinueToEndOfLevelScreen += HandleEventContinueToEndOfLevelScreen;
+		LevelEnd.OnReachingEndMarker += HandleEventReachedEndMarker;
 
 		StartCoroutine(CR_SendEventGameDataInitialisedAfterStart());
 	}
@@ -72,6 +84,7 @@ public class P_GameManager : MonoBehaviour
 	{
 		FailMenu.OnLevelExitFromFailMenu -= HandleEventLevelExitFromFailMenu;
 		FailMenu.OnContinueToEndOfLevelScreen -= HandleEventContinueToEndOfLevelScreen;
+		LevelEnd.OnReachingEndMarker -= HandleEventReachedEndMarker;
 	}
 
 	private IEnumerator CR_SendEventGameDataInitialisedAfterStart()
@@ -143,10 +156,27 @@ public class P_GameManager : MonoBehaviour
 	{
 		if (LevelManager.instance.m_GameMode == GameMode.Endless)
 		{
+			m_JustEndedEndlessRun = true;
+			m_EndlessPreviousMaxHeightClimbed = m_GameData.m_EndlessModeMaxHeightClimbed;
 			EndlessModeManager.instance.StoreNewMaxHeightIfBeatBest();
+			m_EndlessRunBeatPreviousMaxHeight = m_GameData.m_EndlessModeMaxHeightClimbed > m_EndlessPreviousMaxHeightClimbed;
 			SaveAllDataToFile();
 			LoadNewScene(m_MenuSceneName, false);
 		}
+	}
+
+	private void HandleEventReachedEndMarker()
+	{
+		// The top of the last level in the list unlocks the endless mountain.
+		string levelName = Util.GetCurrentSceneNameKey();
+		if (levelName == m_LevelNames[m_LevelNames.Length - 1] && !m_GameData.m_EndlessMountainUnlocked)
+		{
+			m_GameData.m_EndlessMountainUnlocked = true;
+			m_LevelDataThatJustUnlockedEndlessMountain = m_GameData.m_LevelDataDict[levelName];
+		}
+
+		SaveAllDataToFile();
+		LoadNewScene(m_MenuSceneName, false);
 	}
 
 	public void SendEventGameDataInitialised()

@@ -96,6 +96,11 @@ public class PickupManager : MonoBehaviour
             Debug.LogError("m_NumPickupsCollected: " + m_NumLevelPickupsCollectedEver + 
                 " is greater than num pickups in the level total : " + P_EconomyManager.instance.m_NumPickupsInEachLevelTotal);
         }    
+
+        // Kept at the index this manager gave the pickup, and saved, so a restart or a later visit
+        // shows it collected.
+        P_GameManager.instance.m_GameData.m_LevelDataDict[Util.GetCurrentSceneNameKey()].m_PickupsCollected[pickupCollected.m_PickupIndex] = true;
+        P_GameManager.instance.SaveAllDataToFile();
     }       
 
     void HandleEventResurrectSequenceStarting()

@@ -43,6 +43,11 @@ public class ZoneInfoPanel : UIGroup
 		if (P_EconomyManager.instance.SpendCredits(m_ZoneUnlockCost))
 		{
 			m_MapZone.SetZoneVisuals(ZoneStatus.Playable);
+
+			ParticleSystem celebration = Instantiate(MapZoneManager.instance.m_PrefabParticleSystemUnlockCelebration, m_MapZone.transform.position, Quaternion.identity);
+			celebration.Play();
+			Destroy(celebration.gameObject, MapZoneManager.instance.m_ParticleDurationForUnlockZoneEffect);
+
 			P_GameManager.instance.m_GameData.m_UnlockedZones.Add(m_MapZone.m_ZoneIndex);
 			P_GameManager.instance.SaveAllDataToFile();
 		}

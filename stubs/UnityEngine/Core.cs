@@ -69,6 +69,15 @@ namespace UnityEngine
 		}
 	}
 
+	/// <summary>Rotations are not modelled; only the identity is named.</summary>
+	public struct Quaternion
+	{
+		public static Quaternion identity
+		{
+			get { return new Quaternion(); }
+		}
+	}
+
 	public struct Vector3
 	{
 		public float x;

@@ -33,6 +33,7 @@ namespace UnityEngine
 		private static readonly List<GameObject> s_Objects = new List<GameObject>();
 		private static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
 		private static readonly List<Object> s_ToDestroy = new List<Object>();
+		private static readonly List<KeyValuePair<Object, double>> s_DelayedDestroys = new List<KeyValuePair<Object, double>>();
 		private static readonly Dictionary<string, Action> s_SceneBuilders = new Dictionary<string, Action>();
 		internal static readonly List<SceneData> s_Scenes = new List<SceneData>();
 		private static readonly List<Action> s_SceneOperations = new List<Action>();
@@ -122,6 +123,12 @@ namespace UnityEngine
 				}
 			}
 
+			foreach (KeyValuePair<Object, double> delayed in s_DelayedDestroys.Where(d => d.Value <= s_Time).ToArray())
+			{
+				s_DelayedDestroys.Remove(delayed);
+				Destroy(delayed.Key);
+			}
+
 			foreach (Object obj in s_ToDestroy.ToArray())
 			{
 				s_ToDestroy.Remove(obj);
@@ -174,6 +181,7 @@ namespace UnityEngine
 			}
 			s_Coroutines.Clear();
 			s_ToDestroy.Clear();
+			s_DelayedDestroys.Clear();
 			s_Scenes.Clear();
 			s_SceneOperations.Clear();
 			s_ActiveScene = null;
@@ -294,6 +302,11 @@ namespace UnityEngine
 			{
 				s_ToDestroy.Add(obj);
 			}
+		}
+
+		internal static void Destroy(Object obj, float delay)
+		{
+			s_DelayedDestroys.Add(new KeyValuePair<Object, double>(obj, s_Time + delay));
 		}
 
 		private static void DestroyNow(Object obj)

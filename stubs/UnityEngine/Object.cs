@@ -55,9 +55,23 @@ namespace UnityEngine
 			return Host.Instantiate(original);
 		}
 
+		/// <summary>Rotation is not modelled; the copy is placed at the position.</summary>
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
+		{
+			T copy = Host.Instantiate(original);
+			(copy as GameObject ?? ((Component)(Object)copy).gameObject).transform.position = position;
+			return copy;
+		}
+
 		public static void Destroy(Object obj)
 		{
 			Host.Destroy(obj);
+		}
+
+		/// <summary>Destroys the object once this many scaled seconds have passed.</summary>
+		public static void Destroy(Object obj, float t)
+		{
+			Host.Destroy(obj, t);
 		}
 
 		public static void DontDestroyOnLoad(Object target)
