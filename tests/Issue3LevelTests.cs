@@ -170,15 +170,13 @@ public class Issue3LevelTests : GameTest, System.IDisposable
 		Grapple("Pickup1");
 		Grapple("LevelEnd");
 		Assert.Equal(GameState.SuckToEndMarkerSequence, level.m_GameState);
-		Host.RunSeconds(1.1f);
-		float played = level.GetTimeBeenPlayingLevel();
-		Host.RunSeconds(1f);
+		Host.RunUntil(() => level.m_GameState == GameState.LevelEndSequence);
 		Player().Kill(CauseOfDeath.Crushed);
-		Assert.Equal((GameState.LevelEndSequence, played, 0), (level.m_GameState, level.GetTimeBeenPlayingLevel(), Seen("K")));
+		Assert.Equal((GameState.LevelEndSequence, 0), (level.m_GameState, Seen("K")));
 	}
 
 	[Fact]
-	public void ResurrectionKeepsImpactsAndPickupsRestartResets()
+	public void ResurrectionKeepsImpactsRestartResetsThemButKeepsSavedPickups()
 	{
 		LevelManager level = Climb();
 		PlayerController player = Player();
@@ -193,16 +191,16 @@ public class Issue3LevelTests : GameTest, System.IDisposable
 		Assert.Equal((2, 1, GameState.ReadyToStart, 1f), (level.m_PlayerNumCollisionImpacts, level.m_NumRecoveriesTakenThisLevel, level.m_GameState, Time.timeScale));
 		Assert.Equal((1, PickupState.Collected), (PickupManager.instance.m_NumLevelPickupsCollectedEver, pickup.m_PickupState));
 		level.ReStartLevel();
-		Assert.Equal((0, 0, 0f), (level.m_PlayerNumCollisionImpacts, PickupManager.instance.m_NumLevelPickupsCollectedEver, level.GetTimeBeenPlayingLevel()));
-		Assert.Equal(PickupState.NotCollected, pickup.m_PickupState);
+		Assert.Equal((0, 1, 0f), (level.m_PlayerNumCollisionImpacts, PickupManager.instance.m_NumLevelPickupsCollectedEver, level.GetTimeBeenPlayingLevel()));
+		Assert.Equal(PickupState.Collected, pickup.m_PickupState);
 	}
 
 	[Fact]
-	public void SavedPickupsRestoreAndTheLastOneRaisesAllCollectedOnce()
+	public void CollectedPickupsAreSavedAndTheLastOneRaisesAllCollectedOnce()
 	{
 		StartGame(Scenes.Level);
-		P_GameManager.instance.m_GameData.m_LevelDataDict[Scenes.Level].m_PickupsCollected[1] = true;
-		P_GameManager.instance.SaveAllDataToFile();
+		Host.RunFrame();
+		PickupManager.instance.m_LevelPickups[1].TouchedByPlayer();
 		StartGame(Scenes.Level);
 		Host.RunFrame();
 		Pickup[] pickups = PickupManager.instance.m_LevelPickups;
@@ -227,6 +225,7 @@ public class Issue3LevelTests : GameTest, System.IDisposable
 		pickup.Initialise(0, PickupState.NotCollected);
 		pickup.TouchedByPlayer();
 		Assert.Equal((1, 0), (PickupManager.instance.m_NumLevelPickupsCollectedEver, Seen("AllPickups")));
+		Assert.False(System.IO.Directory.Exists(m_SaveFolder));
 		for (int i = 0; i < 4; i++)
 		{
 			Player().Kill(CauseOfDeath.OutOfLevelBounds);

@@ -76,13 +76,17 @@ public class Issue4CoinsAndAdvertsTests : GameTest
 	}
 
 	[Fact]
-	public void SetDirectlyStopsTheCountAndBadValuesAreRefused()
+	public void SetDirectlyStopsTheCountWithItsRainAndBadValuesAreRefused()
 	{
 		StartGame(Scenes.Menu);
 		CreditsDisplay display = Find<CreditsDisplay>("CreditsDisplay");
-		display.UpdateCreditsValue(500, false);
+		ParticleSystem rain = Find<ParticleSystem>("RainingCoins");
+		display.UpdateCreditsValue(500, false, true);
 		Host.RunFrames(3);
+		Sound rainSound = Sound.s_Started.Find(s => s.path == "event:/FX/UI/WinCoins");
+		Assert.True(rain.isPlaying);
 		display.SetCreditValueDirectly(7);
+		Assert.Equal((false, 1f), (rain.isPlaying, rainSound.parameters["stop"]));
 		int sounds = Sound.s_Started.Count;
 		display.UpdateCreditsValue(7);
 		display.UpdateCreditsValue(-1);

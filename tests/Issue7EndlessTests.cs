@@ -119,9 +119,10 @@ public class Issue7EndlessTests : GameTest
 	}
 
 	[Fact]
-	public void EndOfRunStoresSavesAndGoesToTheMenuWhoseBoardShowsWholeMetres()
+	public void EndOfRunStoresSavesAndGoesToTheMenuThatCountsItUpOnceAndWhoseBoardShowsWholeMetres()
 	{
 		StartReady(1);
+		P_GameManager.instance.m_GameData.m_EndlessMountainUnlocked = true;
 		Grapple();
 		MoveTo(23.75f);
 		m_Player.Kill(CauseOfDeath.OutOfLevelBounds);
@@ -129,6 +130,24 @@ public class Issue7EndlessTests : GameTest
 		Assert.Contains("\"m_EndlessModeMaxHeightClimbed\":23.75", File.ReadAllText(Path.Combine(m_SaveFolder, "GameData.json")));
 		string board = Output(() => Make.Find<Button>("LeaderboardButton").onClick.Invoke());
 		Assert.Contains("player-0001  23" + Environment.NewLine, board);
+
+		// A first best pops the completed badge in, then counts up from the old best of 0.
+		for (int load = 0; load < 2; load++)
+		{
+			Text height = Make.Find<Text>("HeightClimbedText");
+			List<string> shown = new List<string> { height.text };
+			Host.RunFrames(2);
+			bool popped = Make.Find<UIGroup>("LevelCompleted").transform.localScale.x < 1f;
+			while (Host.RunUntil(() => height.text != shown.Last(), 2f))
+			{
+				shown.Add(height.text);
+			}
+			Assert.Equal(load == 0, popped);
+			Assert.Equal(load == 0 ? new[] { "24m", "0m", "2m" } : new[] { "24m" }, shown.Take(3));
+			Assert.Equal("24m", shown.Last());
+			P_GameManager.instance.LoadNewScene(Scenes.Menu, false);
+			Host.RunFrame();
+		}
 	}
 
 	[Fact]
