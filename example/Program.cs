@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.Json;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -210,7 +209,7 @@ public static class Program
 		Show("state " + level.m_GameState);
 		Host.RunUntil(() => Util.GetCurrentSceneNameKey() == Scenes.Menu);
 		LevelEnd.OnReachingEndMarker -= atTheTop;
-		GameData saved = JsonSerializer.Deserialize<GameData>(File.ReadAllText(Path.Combine(Application.persistentDataPath, "GameData.json")), new JsonSerializerOptions { IncludeFields = true });
+		GameData saved = Scenes.ReadSave(Application.persistentDataPath);
 		Show("The game saved and loaded " + Util.GetCurrentSceneNameKey() + "; the save holds pickups " + string.Join(", ", saved.m_LevelDataDict[Scenes.Level].m_PickupsCollected) + ", the endless mountain unlocked: " + saved.m_EndlessMountainUnlocked);
 	}
 

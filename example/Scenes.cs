@@ -18,6 +18,8 @@ public static class Scenes
 	public static readonly string[] EasySubScenes = { "ES_Easy_01", "ES_Easy_02", "ES_Easy_03" };
 	public static readonly string[] HardSubScenes = { "ES_Hard_01", "ES_Hard_02", "ES_Hard_03" };
 	public static readonly int[] ZoneUnlockCosts = { 100, 300, 600 };
+	private const string SaveFileName = "GameData.json";
+	private static readonly JsonSerializerOptions SaveFileOptions = new JsonSerializerOptions { IncludeFields = true };
 
 	/// <summary>Starts the player afresh, saving into the given folder, and runs the first frame: the first scene loads, wakes and starts.</summary>
 	public static void StartGame(string firstScene, string saveFolder)
@@ -50,7 +52,13 @@ public static class Scenes
 		GameData gameData = new GameData { m_NumCredits = numCredits };
 		gameData.m_LevelDataDict[Level] = new LevelData { m_LevelName = Level, m_PickupsCollected = new bool[3] };
 		Directory.CreateDirectory(saveFolder);
-		File.WriteAllText(Path.Combine(saveFolder, "GameData.json"), JsonSerializer.Serialize(gameData, new JsonSerializerOptions { IncludeFields = true }));
+		File.WriteAllText(Path.Combine(saveFolder, SaveFileName), JsonSerializer.Serialize(gameData, SaveFileOptions));
+	}
+
+	/// <summary>Reads the save the game wrote into the folder.</summary>
+	public static GameData ReadSave(string saveFolder)
+	{
+		return JsonSerializer.Deserialize<GameData>(File.ReadAllText(Path.Combine(saveFolder, SaveFileName)), SaveFileOptions);
 	}
 
 	/// <summary>The managers kept across scene loads; every scene holds them, and a second copy destroys itself.</summary>

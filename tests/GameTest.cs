@@ -29,6 +29,18 @@ public abstract class GameTest : IDisposable
 		Scenes.StartGame(firstScene, m_SaveFolder);
 	}
 
+	/// <summary>Starts the level, taps through its start and grapples onto the mountain.</summary>
+	protected LevelManager Climb()
+	{
+		StartGame(Scenes.Level);
+		Host.RunSeconds(0.6f);
+		LevelManager.instance.SkipWaitBeforeStartSequence();
+		Host.RunSeconds(2.2f);
+		UnityEngine.Object.FindObjectOfType<PlayerController>().GrappleConnected(Vector2.zero, Make.Find<Transform>("Pickup1").gameObject);
+		Host.RunFrame();
+		return LevelManager.instance;
+	}
+
 	private void HandleLog(string condition, string stackTrace, LogType type)
 	{
 		if (type != LogType.Log)

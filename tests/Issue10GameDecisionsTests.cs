@@ -16,18 +16,12 @@ public class Issue10GameDecisionsTests : GameTest
 	/// <summary>Climbs the level, with the given level list if any, and grapples onto its end marker; returns once the map has started.</summary>
 	private void ReachTheTop(params string[] levelNames)
 	{
-		StartGame(Scenes.Level);
+		Climb();
 		if (levelNames.Length > 0)
 		{
 			Host.Set(P_GameManager.instance, "m_LevelNames", levelNames);
 		}
-		Host.RunSeconds(0.6f);
-		LevelManager.instance.SkipWaitBeforeStartSequence();
-		Host.RunSeconds(2.2f);
-		PlayerController player = Object.FindObjectOfType<PlayerController>();
-		player.GrappleConnected(Vector2.zero, Find<Transform>("Pickup1").gameObject);
-		Host.RunFrame();
-		player.GrappleConnected(Vector2.zero, Find<Transform>("LevelEnd").gameObject);
+		Object.FindObjectOfType<PlayerController>().GrappleConnected(Vector2.zero, Find<Transform>("LevelEnd").gameObject);
 		Assert.True(Host.RunUntil(() => Util.GetCurrentSceneNameKey() == Scenes.Menu));
 		Host.RunFrame();
 	}

@@ -90,16 +90,6 @@ public class Issue3LevelTests : GameTest, System.IDisposable
 		Host.RunFrame();
 	}
 
-	private LevelManager Climb()
-	{
-		StartGame(Scenes.Level);
-		Host.RunSeconds(0.6f);
-		LevelManager.instance.SkipWaitBeforeStartSequence();
-		Host.RunSeconds(2.2f);
-		Grapple("Pickup1");
-		return LevelManager.instance;
-	}
-
 	[Fact]
 	public void LevelWaitsForLateTapThenIntroAndClimb()
 	{
