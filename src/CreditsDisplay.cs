@@ -113,9 +113,11 @@ public class CreditsDisplay : UIGroup
 
 	public void UpdateCreditsValue( int newCreditsValue, bool showCreditsProcessedText, bool showParticleAnimRainingCoins )
 	{
-		// Equal values are refused, so no sound or rain plays for a zero change.
+		// Equal values are refused, so no sound or rain plays for a zero change. A count still
+		// running toward another value is stopped, leaving this value shown.
 		if ( newCreditsValue == m_NumCreditsOnLastUpdate )
 		{
+			StopCreditsAnimation( );
 			UnityEngine.Debug.LogWarning( "Trying to update credits display to " + newCreditsValue + " but that's it's current value anyway. Doing nothing." );
 			return;
 		}

@@ -560,8 +560,10 @@ public class LevelManager : MonoBehaviour
 
 		AnalyticsEvent_PlayerKilled(causeOfDeath, maxDistReached);
 
-		// The death sequence and analytics run for every kill, whatever the game state. Only the
-		// state change and kill broadcast below depend on the state being Normal.
+		// The death sequence and analytics run for every kill, whatever the game state; a later
+		// kill restarts the one running sequence. Only the state change and kill broadcast below
+		// depend on the state being Normal.
+		StopCoroutine("CR_DeathSequence");
 		StartCoroutine("CR_DeathSequence");
 
 		// if endless mode, request interstitial

@@ -58,7 +58,7 @@ public class UIDialogueBox : UIGroup
 	#endregion
 
 	/// <summary>
-	/// Remembers the panel so a later ad reward can retry the same zone.
+	/// Remembers the panel, while it is still short, so a later ad reward can retry the same zone.
 	/// </summary>
 	void HandleEventCloseCurrencyShopAfterFailedZoneUnlock (ZoneInfoPanel zoneInfoPanel, bool canNowAffordZone)
 	{
@@ -69,6 +69,7 @@ public class UIDialogueBox : UIGroup
 		if (canNowAffordZone) //Hack
 		{
 			zoneInfoPanel.DelegateZoneClicked ();
+			m_ZoneFailedToUnlock = null;
 		}
 		else
 		{			

@@ -29,10 +29,11 @@ public class UIFoldOut : UIGroup
 
 	public override void SetActiveState (bool switchOn)
 	{
-		if (switchOn) 
+		if (switchOn && !m_GroupActive) 
 		{
 			// Broadcast before activating, so this fold-out is still inactive when its own handler
-			// runs and only the others close.
+			// runs and only the others close. An open fold-out broadcasts nothing, as the others
+			// are closed already.
 			SendEventOnOpened (m_FoldOutType);
 		}
 
