@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 using static Make;
 
-public class Issue10GameDecisionsTests : GameTest
+public class GameDecisionsTests : GameTest
 {
 	private static bool PopupShows(string heading)
 	{

@@ -5,11 +5,11 @@ using UnityEngine.Analytics;
 using Xunit;
 using static Make;
 
-public class Issue3LevelTests : GameTest, System.IDisposable
+public class LevelTests : GameTest, System.IDisposable
 {
 	private readonly List<string> m_Events = new List<string>();
 
-	public Issue3LevelTests()
+	public LevelTests()
 	{
 		LevelManager.OnLevelLoaded += Loaded;
 		LevelManager.OnPlayerStartingLevel += Starting;

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 using static Make;
 
-public class Issue5MapTests : GameTest
+public class MapTests : GameTest
 {
 	private static T In<T>(Component parent, string name) where T : Component
 	{

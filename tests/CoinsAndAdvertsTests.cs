@@ -5,7 +5,7 @@ using Xunit;
 using static Make;
 using Sound = FMOD.Studio.EventInstance;
 
-public class Issue4CoinsAndAdvertsTests : GameTest
+public class CoinsAndAdvertsTests : GameTest
 {
 	private readonly List<string> m_Log = new List<string>();
 

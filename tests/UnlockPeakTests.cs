@@ -7,9 +7,9 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Issue 6: unlocking a peak through the not-enough-coins popup, the coin shop and the dialogue.
+/// Unlocking a peak through the not-enough-coins popup, the coin shop and the dialogue.
 /// </summary>
-public class Issue6UnlockPeakTests : GameTest
+public class UnlockPeakTests : GameTest
 {
 	private static T Child<T>(Component parent, string name) where T : Component
 	{

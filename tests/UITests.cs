@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Xunit;
 using static Make;
 
-public class Issue2UITests : GameTest
+public class UITests : GameTest
 {
 	[Fact]
 	public void UIGroupShowsAndHidesWithItsCanvasGroupAndLinkedMeshes()

@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-public class Issue7EndlessTests : GameTest
+public class EndlessTests : GameTest
 {
 	private readonly List<string> m_Loaded = new List<string>();
 	private readonly List<Vector3> m_Markers = new List<Vector3>();
