@@ -270,8 +270,7 @@ public class EndlessModeManager : MonoBehaviour
 
     IEnumerator LoadAndRespositionScene( string sceneName )
     {
-        AsyncOperation _async = new AsyncOperation();
-        _async = SceneManager.LoadSceneAsync( sceneName, LoadSceneMode.Additive );
+        AsyncOperation _async = SceneManager.LoadSceneAsync( sceneName, LoadSceneMode.Additive );
 
         while ( !_async.isDone )
         {
@@ -434,8 +433,7 @@ public class EndlessModeManager : MonoBehaviour
         // The first switch has no previous scene and uses this placeholder instead.
         if( sceneName != "NoPreviousScene" )
         {
-            AsyncOperation _async = new AsyncOperation();
-            _async = SceneManager.UnloadSceneAsync( sceneName );
+            AsyncOperation _async = SceneManager.UnloadSceneAsync( sceneName );
 
             while ( !_async.isDone )
             {

@@ -228,7 +228,7 @@ public class LevelManager : MonoBehaviour
 			{
 				// Frames counted over a fixed period become frames per second. With a 0.5s period,
 				// 30 frames gives 60 fps.
-				m_CurrentFps = (float)m_FpsAccumulator / m_FpsMeasurePeriod;
+				m_CurrentFps = m_FpsAccumulator / m_FpsMeasurePeriod;
 				m_FpsAccumulator = 0;
 				// The next boundary advances from the previous one rather than from now, so
 				// periods don't drift when a frame runs past the boundary.
@@ -243,7 +243,7 @@ public class LevelManager : MonoBehaviour
 					// This is a running mean over all samples, with every period weighted equally.
 					// With an average of 60 over 3 samples and a new sample of 40, the result is
 					// (180 + 40) / 4 = 55.
-					m_AverageFps = ((m_AverageFps * (float)m_NumTimesSampledFrameRate) + m_CurrentFps) / ((float)m_NumTimesSampledFrameRate + 1.0f);
+					m_AverageFps = ((m_AverageFps * m_NumTimesSampledFrameRate) + m_CurrentFps) / (m_NumTimesSampledFrameRate + 1.0f);
 				}
 				m_NumTimesSampledFrameRate++;
 			}
@@ -304,7 +304,7 @@ public class LevelManager : MonoBehaviour
 		// GetTimeSinceLastRecovery measures from this point.
 		m_NumRecoveriesTakenThisLevel++;
 		m_RecoveryUsedLastTimePlayerReset = true;
-		m_TimeLastUsedRecovery = this.m_GameTimer.GetTime();
+		m_TimeLastUsedRecovery = m_GameTimer.GetTime();
 		// DON'T reset number of collisions
 
 		SendEventResurrectSequenceStarting();
