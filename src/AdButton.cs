@@ -76,8 +76,8 @@ public class AdButton : UIGroup
 		// bonus is offered.
 		if ( numCreditsEarnedThisLevel > P_EconomyManager.instance.m_MinNumCreditsToAvoidAdMultiplierOption )
 		{
-			float num = Util.Random( 0.0f, 1.0f );
-			if ( num < P_EconomyManager.instance.m_ChanceOfMultiplier )
+			float randomNum = Util.Random( 0.0f, 1.0f );
+			if ( randomNum < P_EconomyManager.instance.m_ChanceOfMultiplier )
 			{
 				m_AdType = AdType.CoinsMultiplied;
 				// Stored only for the multiplier case, since the reward is computed from it after

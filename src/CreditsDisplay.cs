@@ -176,19 +176,19 @@ public class CreditsDisplay : UIGroup
 
 		int numCredits;
 		string symbol;
-		string soundAndParamToPlay;
+		string soundToPlay;
 
 		if ( m_NumCreditsOnLastUpdate > newCreditsValue )
 		{
 			numCredits = m_NumCreditsOnLastUpdate - newCreditsValue;
 			symbol = "- ";
-			soundAndParamToPlay = m_UpdateCreditsSoundSpending;
+			soundToPlay = m_UpdateCreditsSoundSpending;
 		}
 		else
 		{
 			numCredits = newCreditsValue - m_NumCreditsOnLastUpdate;
 			symbol = "+ ";
-			soundAndParamToPlay = m_UpdateCreditsSoundAwarding;
+			soundToPlay = m_UpdateCreditsSoundAwarding;
 
 			if ( showParticleAnimRainingCoins )
 			{
@@ -243,7 +243,7 @@ public class CreditsDisplay : UIGroup
 			m_TextCreditsBeingProcessed.CrossFadeAlpha( 0.0f, m_CreditsBeingProcessedTimeFadeOut, false ); //Fade Out
 		}
 
-		m_SoundEventAwardingCoins = SoundManager.Instance.PlayEvent( soundAndParamToPlay, transform );
+		m_SoundEventAwardingCoins = SoundManager.Instance.PlayEvent( soundToPlay, transform );
 
 
 		// Integer division caps the count at m_MaxNumFramesToTakeForAnim frames; e.g. 1000 coins

@@ -222,8 +222,8 @@ public class EndlessModeManager : MonoBehaviour
     {
         //Not using the parallel version as we only use a small scene, so the 'lag' caused isn't perceptible to the player, it just means we 
         //get some assurance that the scene is completely loaded when we start using it.
-        yield return StartCoroutine( LoadAndRespositionScene( m_SceneCurrent ) );
-        yield return StartCoroutine( LoadAndRespositionScene( m_SceneNext ) );
+        yield return StartCoroutine( LoadAndRepositionScene( m_SceneCurrent ) );
+        yield return StartCoroutine( LoadAndRepositionScene( m_SceneNext ) );
     }
 
     /// <summary>
@@ -268,7 +268,7 @@ public class EndlessModeManager : MonoBehaviour
         return currentStageNumber;
     }
 
-    IEnumerator LoadAndRespositionScene( string sceneName )
+    IEnumerator LoadAndRepositionScene( string sceneName )
     {
         AsyncOperation _async = SceneManager.LoadSceneAsync( sceneName, LoadSceneMode.Additive );
 
@@ -425,7 +425,7 @@ public class EndlessModeManager : MonoBehaviour
         Debug.Log( Time.time.ToString( "F2" ) + ": About to load scene: " + m_SceneNext );
         // This is not awaited, so reaching another end marker during the load can start a second
         // switch.
-        StartCoroutine( LoadAndRespositionScene( m_SceneNext ) );
+        StartCoroutine( LoadAndRepositionScene( m_SceneNext ) );
     }
 
     IEnumerator UnloadScene( string sceneName )

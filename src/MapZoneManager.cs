@@ -46,11 +46,11 @@ public class MapZoneManager : MonoBehaviour {
 		}
 	}
 
-	public void OverrideAllZoneVisuals(ZoneStatus zoneStaus)
+	public void OverrideAllZoneVisuals(ZoneStatus zoneStatus)
 	{
 		for (int i = 0; i < m_MapZones.Length; i++)
 		{
-			m_MapZones[i].SetZoneVisuals(zoneStaus);
+			m_MapZones[i].SetZoneVisuals(zoneStatus);
 		}
 	}
 }
