@@ -247,8 +247,8 @@ public class CreditsDisplay : UIGroup
 
 
 		// Integer division caps the count at m_MaxNumFramesToTakeForAnim frames; e.g. 1000 coins
-		// over 150 frames steps by 6. The step also drops below 1 when the delta is under the
-		// frame cap, then rises to 0 only if step is 0, which cannot happen here.
+		// over 150 frames steps by 6. Only a count longer than the cap is changed, so the step
+		// stays at least 1.
 		if ( ( Mathf.Abs( numCredits ) / numCreditsToChangeBy ) > m_MaxNumFramesToTakeForAnim )
 		{
 			numCreditsToChangeBy = ( Mathf.Abs( numCredits ) / m_MaxNumFramesToTakeForAnim );

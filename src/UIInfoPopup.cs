@@ -18,10 +18,7 @@ public class UIInfoPopup : UIGroup
 	private Button m_ButtonRealSelector;
 
 	[SerializeField] private Text m_TextInfoHeading;
- 	/// <summary>
- 	/// Serialized fields are assigned in the inspector.
- 	/// </summary>
- 	[SerializeField] private Text m_TextInfoDetail;
+	[SerializeField] private Text m_TextInfoDetail;
 	[SerializeField] private Button m_ButtonFakeSelectorButton;
 	[SerializeField] private Animator m_AnimatorTapHint;
 	[SerializeField] private UIGroup m_UIGroupTapHint;
@@ -102,7 +99,6 @@ public class UIInfoPopup : UIGroup
 	private void DisplayPopupForTryingToUnlockZoneCantAfford(ZoneInfoPanel zoneInfoPanel)
 	{
 		m_UIGroupEarnCoinsFasterButton.SetActiveState (true);
-		// The zone panel is hidden so the ad button can be shown in its place.
 		zoneInfoPanel.SetActiveState (false);			// NB This is here so we can show an ad button coming up
 		m_TextInfoHeading.text =  ScriptLocalization.MainMenu_NotEnoughFunds;
 		m_TextInfoDetail.text = ScriptLocalization.MainMenu_InfoPopup_NotEnoughFundsToUnlockPeak;
